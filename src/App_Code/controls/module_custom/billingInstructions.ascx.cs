@@ -196,7 +196,7 @@ public partial class controls_module_custom_billingInstructions : UserControl, I
             }
             else
             {
-                string sqlQuery = "SELECT MAX(entityId) AS 'maxEntity' FROM dbo.prop1_BillingInstructions";
+                string sqlQuery = "SELECT MAX(entityId) AS 'entityId' FROM dbo.prop1_BillingInstructions";
                 var billingInstructions = xData.GetCustomCollection("recId", typeof(oBillingInstructions), sqlQuery, "", "publ_", false);
                 int placeHolderValue = 1000000;
                 foreach (oBillingInstructions b in billingInstructions)
@@ -339,7 +339,7 @@ public partial class controls_module_custom_billingInstructions : UserControl, I
         TextBox txtAccount = (TextBox)e.Item.FindControl("txtRow_AccountName");
         txtAccount.ID = string.Format("txtRowNew_Account_{0}", rowIdentifier);
         txtAccount.AutoPostBack = false;
-        if (txtAccount.Attributes["onchange"].Count() == 0)
+        if (string.IsNullOrEmpty(txtAccount.Attributes["onchange"]))
             txtAccount.Attributes.Add("onchange", "AppendChangeValue(this,'Account')");
 
 
@@ -347,14 +347,14 @@ public partial class controls_module_custom_billingInstructions : UserControl, I
         TextBox txtSupplierName = (TextBox)e.Item.FindControl("txtRow_SupplierName");
         txtSupplierName.ID = string.Format("txtRowNew_SupplierName_{0}", rowIdentifier);
         txtSupplierName.AutoPostBack = false;
-        if (txtSupplierName.Attributes["onchange"].Count() == 0)
+        if (string.IsNullOrEmpty(txtSupplierName.Attributes["onchange"]))
             txtSupplierName.Attributes.Add("onchange", "AppendChangeValue(this,'SupplierName')");
 
         //account no
         TextBox txtAccountNo = (TextBox)e.Item.FindControl("txtRow_AccountNo");
         txtAccountNo.ID = string.Format("txtRowNew_AccountNo_{0}", rowIdentifier);
         txtAccountNo.AutoPostBack = false;
-        if (txtAccountNo.Attributes["onchange"].Count() == 0)
+        if (string.IsNullOrEmpty(txtAccountNo.Attributes["onchange"]))
             txtAccountNo.Attributes.Add("onchange", "AppendChangeValue(this,'AccountNo')");
 
         //Charge to tenant
@@ -362,21 +362,21 @@ public partial class controls_module_custom_billingInstructions : UserControl, I
         CheckBox ckChargeToTenant = (CheckBox)e.Item.FindControl("ckRow_ChargeToTenant");
         ckChargeToTenant.ID = string.Format("ckRowNew_ChargeToTenant_{0}", rowIdentifier);
         ckChargeToTenant.AutoPostBack = false;
-        if (ckChargeToTenant.Attributes["onclick"].Count() == 0)
+        if (string.IsNullOrEmpty(ckChargeToTenant.Attributes["onclick"]))
             ckChargeToTenant.Attributes.Add("onclick", "AppendChangeValue(this,'ChargeToTenant')");
 
         //Agent to pay supplier
         CheckBox ckAgentToPaySupplier = (CheckBox)e.Item.FindControl("ckRow_AgentToPaySupplier");
         ckAgentToPaySupplier.ID = string.Format("ckRowNew_AgentToPaySupplier_{0}", rowIdentifier);
         ckAgentToPaySupplier.AutoPostBack = false;
-        if (ckAgentToPaySupplier.Attributes["onclick"].Count() == 0)
+        if (string.IsNullOrEmpty(ckAgentToPaySupplier.Attributes["onclick"]))
             ckAgentToPaySupplier.Attributes.Add("onclick", "AppendChangeValue(this,'AgentToPaySupplier')");
 
         //Agent to pay landlord
         CheckBox ckAgentToPayLandlord = (CheckBox)e.Item.FindControl("ckRow_AgentToPayToLandlord");
         ckAgentToPayLandlord.ID = string.Format("ckRowNew_AgentToPayToLandlord_{0}", rowIdentifier);
         ckAgentToPayLandlord.AutoPostBack = false;
-        if (ckAgentToPayLandlord.Attributes["onclick"].Count() == 0)
+        if (string.IsNullOrEmpty(ckAgentToPayLandlord.Attributes["onclick"]))
             ckAgentToPayLandlord.Attributes.Add("onclick", "AppendChangeValue(this,'AgentToPayToLandlord')");
 
 
