@@ -19,7 +19,7 @@ mariadb -e "CREATE DATABASE IF NOT EXISTS dbo; CREATE USER IF NOT EXISTS 'billin
 mariadb dbo < src/App_Data/billingInstructions.sql
 mariadb dbo < stubs/framework/surface.sql
 
-pkill -f "fastcgi-mono-server4.*$root/src" || true
+pkill -f "fastcgi-mono-server4.*tcp:127.0.0.1:$FASTCGI_PORT" || true
 [ -f /tmp/billing-nginx.pid ] && kill "$(cat /tmp/billing-nginx.pid)" 2>/dev/null || true
 sleep 1
 nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" /printlog=true >"$log" 2>&1 &
