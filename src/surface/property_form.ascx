@@ -15,19 +15,24 @@
     {
         ItemId = surfaceItem.recId;
         lblItem.Text = ItemId == 0 ? "new" : ItemId.ToString();
-        foreach (oSurfaceField field in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "fieldName", "billingInstructions", "", "pal_", false))
-            billingInstructions.ReloadControl(new oSurfaceFieldData { surfaceItemId = ItemId, surfaceFieldID = field.recId });
+        billingInstructions.ReloadControl(FieldData());
     }
 
     public void SaveControl(bool alternateView, bool readOnly, bool isNew)
     {
         if (ItemId == 0)
             ItemId = Convert.ToInt32(xData.RunCustomQuery("INSERT INTO pal_SurfaceItem () VALUES (); SELECT LAST_INSERT_ID()", false));
+        oSurfaceFieldData fieldData = FieldData();
+        billingInstructions.SaveControlData(ref fieldData);
+    }
+
+    // The item's billing-instructions field.
+    private oSurfaceFieldData FieldData()
+    {
+        oSurfaceFieldData fieldData = new oSurfaceFieldData { surfaceItemId = ItemId };
         foreach (oSurfaceField field in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "fieldName", "billingInstructions", "", "pal_", false))
-        {
-            oSurfaceFieldData fieldData = new oSurfaceFieldData { surfaceItemId = ItemId, surfaceFieldID = field.recId };
-            billingInstructions.SaveControlData(ref fieldData);
-        }
+            fieldData.surfaceFieldID = field.recId;
+        return fieldData;
     }
 
     protected void btnSave_Click(object sender, EventArgs e)

@@ -20,8 +20,7 @@ namespace framework_library
 
         public static DataTable GetDynamicByCriteriaSpecific(string keyField, Type type, string criteriaField, string criteriaValue, string orderBy, string prefix, string[] columns, bool useCache)
         {
-            string sql = string.Format("SELECT {0} FROM {1}{2} WHERE {3} = @value{4}", columns == null ? "*" : string.Join(",", columns),
-                prefix, type.Name.Substring(1), criteriaField, string.IsNullOrEmpty(orderBy) ? "" : " ORDER BY " + orderBy);
+            string sql = string.Format("SELECT * FROM {0}{1} WHERE {2} = @value{3}", prefix, type.Name.Substring(1), criteriaField, string.IsNullOrEmpty(orderBy) ? "" : " ORDER BY " + orderBy);
             return Fill(sql, new MySqlParameter("@value", criteriaValue));
         }
 
@@ -37,7 +36,7 @@ namespace framework_library
             {
                 command.CommandType = CommandType.StoredProcedure;
                 foreach (oDynamicParam p in dynamicParams)
-                    command.Parameters.AddWithValue(p.paramName, p.paramValue ?? DBNull.Value);
+                    command.Parameters.AddWithValue(p.paramName, p.paramValue);
                 command.ExecuteNonQuery();
             }
         }
