@@ -207,6 +207,7 @@ public partial class controls_module_custom_billingInstructions : UserControl, I
                         placeHolderValue = entityId + 10;// in the event that we have to make multiple changes prior to the record ever being saved, we need to make sure that placeholder values aren't used more than once.
                     }
                 }
+                BillingInstructions_PlaceHolderValue = placeHolderValue;
                 return placeHolderValue;
             }
         }
