@@ -712,13 +712,13 @@ internal class BillingInstruction : ISerializable
     }
     protected BillingInstruction(SerializationInfo info, StreamingContext context)
     {
-        SurfaceItemId = (int)info.GetInt32("SurfaceItemId");
-        RowIdentifier = (int)info.GetInt32("RowIdentifier");
-        Account = (string)info.GetString("Account");
-        SupplierName = (string)info.GetString("SupplierName");
-        AccountNo = (string)info.GetString("AccountNo");
-        ChargeToTenant = (string)info.GetString("ChargeToTenant");
-        AgentToPaySupplier = (string)info.GetString("AgentToPaySupplier");
-        AgentToPayToLandlord = (string)info.GetString("AgentToPayToLandlord");
+        SurfaceItemId = info.GetInt32("SurfaceItemId");
+        RowIdentifier = info.GetInt32("RowIdentifier");
+        Account = info.GetString("Account");
+        SupplierName = info.GetString("SupplierName");
+        AccountNo = info.GetString("AccountNo");
+        ChargeToTenant = info.GetString("ChargeToTenant");
+        AgentToPaySupplier = info.GetString("AgentToPaySupplier");
+        AgentToPayToLandlord = info.GetString("AgentToPayToLandlord");
     }
 }
